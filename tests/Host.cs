@@ -8,17 +8,28 @@ using Xunit;
 
 namespace Tests
 {
-    // Does the host's part: runs a plug-in's private Awake or Start and returns what it logged.
+    // Does the host's part: runs a plug-in's private Awake or Start, or loads a mod, and returns
+    // what was logged meanwhile.
     internal static class Host
     {
-        public static string Run(object plugin, string method)
+        public static string Log(Action action)
         {
             TextWriter old = Console.Out;
             var log = new StringWriter();
             Console.SetOut(log);
-            try { plugin.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(plugin, null); }
+            try { action(); }
             finally { Console.SetOut(old); }
             return log.ToString();
+        }
+
+        public static string Call(object plugin, string method)
+        {
+            return Log(() => plugin.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(plugin, null));
+        }
+
+        public static object CallStatic(Type type, string method, params object[] args)
+        {
+            return type.GetMethod(method, BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, args);
         }
     }
 }

@@ -9,7 +9,7 @@ namespace Tests
     public class TTSHUTests
     {
         // The plug-in as the mod loader joins it: created, then Awake, once for all these tests.
-        private static readonly string AwakeLog = Host.Run(new Plugin(), "Awake");
+        private static readonly string AwakeLog = Host.Call(new Plugin(), "Awake");
 
         private static TTSPronunciation.LanguageRuleSet Hu
         {
@@ -154,7 +154,7 @@ namespace Tests
                 "[Voice]\nHungarianChat = false\nHungarianModSpeech = false\n");
             try
             {
-                Host.Run(new Plugin(), "Awake");
+                Host.Call(new Plugin(), "Awake");
                 Assert.Equal("en-US", TTSPronunciation.ResolveLocale("en-US"));
                 var voice = new TTSVoice();
                 voice.StartSpeakingWithHighlight("5-ös", false, null);
@@ -165,7 +165,7 @@ namespace Tests
             {
                 Directory.Delete(Paths.ConfigPath, true);
                 Paths.ConfigPath = old;
-                Host.Run(new Plugin(), "Awake");
+                Host.Call(new Plugin(), "Awake");
             }
         }
     }
