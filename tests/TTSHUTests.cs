@@ -13,7 +13,12 @@ namespace Tests
 
         private static TTSPronunciation.LanguageRuleSet Hu
         {
-            get { Assert.NotNull(AwakeLog); return TTSPronunciation.languages["hu"]; }
+            get { return TTSPronunciation.languages["hu"]; }
+        }
+
+        public TTSHUTests()
+        {
+            Assert.NotNull(AwakeLog);
         }
 
         private static string Say(params string[] words)
@@ -36,7 +41,6 @@ namespace Tests
         [Fact]
         public void SupportedLocaleCodeGetAcceptsHungarianSpellingsOnly()
         {
-            Assert.NotNull(Hu);
             Assert.Equal("hu-HU", TTSPronunciation.SupportedLocaleCodeGet("hu"));
             Assert.Equal("hu-HU", TTSPronunciation.SupportedLocaleCodeGet("HU_hu"));
             Assert.Equal("hu-HU", TTSPronunciation.SupportedLocaleCodeGet(" hu-HU"));
@@ -48,7 +52,6 @@ namespace Tests
         [Fact]
         public void BuildLanguagesRegistersHungarianRulesOnce()
         {
-            Assert.NotNull(Hu);
             TTSPronunciation.BuildLanguages();
             TTSPronunciation.LanguageRuleSet hu = TTSPronunciation.languages["hu"];
             Assert.Equal("ddzs", hu.rules[0].letters);
@@ -89,7 +92,6 @@ namespace Tests
         [Fact]
         public void FormattingTableIsCopiedFromEnglish()
         {
-            Assert.NotNull(Hu);
             var tables = TTSFormatting.BuildLanguages();
             TTSFormatting.LanguageFormat hu = tables["hu"], en = tables["en"];
             Assert.Equal(',', hu.decimalMark);
@@ -116,7 +118,6 @@ namespace Tests
         [Fact]
         public void ChatIsSpokenInHungarian()
         {
-            Assert.NotNull(Hu);
             Assert.Equal("hu-HU", TTSPronunciation.ResolveLocale("en-US"));
         }
 
@@ -146,7 +147,6 @@ namespace Tests
         [Fact]
         public void SettingsSwitchedOffInTheConfigFileKeepTheGamesLocale()
         {
-            Assert.NotNull(Hu);
             string old = Paths.ConfigPath;
             Paths.ConfigPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(Paths.ConfigPath);

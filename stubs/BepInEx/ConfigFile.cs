@@ -28,8 +28,9 @@ namespace BepInEx.Configuration
                         return new ConfigEntry<T>((T)Convert.ChangeType(line.Substring(eq + 1).Trim(), typeof(T), CultureInfo.InvariantCulture));
                 }
             }
+            string header = current == section ? "" : (File.Exists(path) ? "\n[" : "[") + section + "]\n";
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.AppendAllText(path, (current == section ? "" : "\n[" + section + "]\n") + "# " + description + "\n"
+            File.AppendAllText(path, header + "# " + description + "\n"
                 + key + " = " + Convert.ToString(defaultValue, CultureInfo.InvariantCulture) + "\n");
             return new ConfigEntry<T>(defaultValue);
         }
