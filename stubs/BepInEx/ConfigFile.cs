@@ -16,19 +16,17 @@ namespace BepInEx.Configuration
         // description and default, and the default is returned.
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
+            string[] lines = File.Exists(path) ? File.ReadAllLines(path) : new string[0];
             string current = null;
-            if (File.Exists(path))
+            foreach (string raw in lines)
             {
-                foreach (string raw in File.ReadAllLines(path))
-                {
-                    string line = raw.Trim();
-                    int eq = line.IndexOf('=');
-                    if (line.StartsWith("[") && line.EndsWith("]")) current = line.Substring(1, line.Length - 2);
-                    else if (current == section && eq > 0 && !line.StartsWith("#") && line.Substring(0, eq).Trim() == key)
-                        return new ConfigEntry<T>((T)Convert.ChangeType(line.Substring(eq + 1).Trim(), typeof(T), CultureInfo.InvariantCulture));
-                }
+                string line = raw.Trim();
+                int eq = line.IndexOf('=');
+                if (line.StartsWith("[") && line.EndsWith("]")) current = line.Substring(1, line.Length - 2);
+                else if (current == section && eq > 0 && !line.StartsWith("#") && line.Substring(0, eq).Trim() == key)
+                    return new ConfigEntry<T>((T)Convert.ChangeType(line.Substring(eq + 1).Trim(), typeof(T), CultureInfo.InvariantCulture));
             }
-            string header = current == section ? "" : (File.Exists(path) ? "\n[" : "[") + section + "]\n";
+            string header = current == section ? "" : (lines.Length > 0 ? "\n[" : "[") + section + "]\n";
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.AppendAllText(path, header + "# " + description + "\n"
                 + key + " = " + Convert.ToString(defaultValue, CultureInfo.InvariantCulture) + "\n");
