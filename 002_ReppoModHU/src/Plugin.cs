@@ -181,13 +181,13 @@ namespace ReppoModHU
                     string rest = line.Substring(6).Trim();
                     // The indices follow the last space, comma separated, as in "@args T::M 0,2".
                     // A missing space or a non-numeric index ends in the warning.
-                    int sp2 = rest.LastIndexOf(' ');
+                    int lastSpace = rest.LastIndexOf(' ');
                     try
                     {
-                        string[] idx = rest.Substring(sp2 + 1).Split(Comma);
-                        int[] ai = new int[idx.Length];
-                        for (int i = 0; i < idx.Length; i++) ai[i] = int.Parse(idx[i].Trim());
-                        cur.ArgPatches[rest.Substring(0, sp2).Trim()] = ai;
+                        string[] idx = rest.Substring(lastSpace + 1).Split(Comma);
+                        int[] indices = new int[idx.Length];
+                        for (int i = 0; i < idx.Length; i++) indices[i] = int.Parse(idx[i].Trim());
+                        cur.ArgPatches[rest.Substring(0, lastSpace).Trim()] = indices;
                     }
                     catch (Exception) { Log.LogWarning("Bad @args line: " + line); }
                     continue;
@@ -278,18 +278,18 @@ namespace ReppoModHU
                     // Rule keys have the form "Namespace.Type/Nested::Method". KeyOf must build
                     // exactly the same string, or TailPostfix finds no separator.
                     string key = tname + "::" + m.Name;
-                    HarmonyMethod give = null;
-                    HarmonyMethod give2 = null;
+                    HarmonyMethod postfix = null;
+                    HarmonyMethod bodyTranspiler = null;
 
                     // the method is the name producer: result postfix, translated whole
                     if (m.ReturnType == typeof(string))
                     {
                         // When a method is listed under both @names and @tailnames, @names wins.
-                        if (rule.NamePostfixes.Contains(key)) give = namePost;
+                        if (rule.NamePostfixes.Contains(key)) postfix = namePost;
                         else
                         {
                             string sep;
-                            if (rule.TailNames.TryGetValue(key, out sep)) { tailSep[key] = sep; give = tailPost; }
+                            if (rule.TailNames.TryGetValue(key, out sep)) { tailSep[key] = sep; postfix = tailPost; }
                         }
                     }
 
@@ -311,15 +311,15 @@ namespace ReppoModHU
                     }
 
                     // methods matched by @methods that load a known default literal: literals replaced in the body
-                    if (rule.Methods != null && rule.Methods.IsMatch(key) && UsesKnownLiteral(m, rule)) give2 = transpiler;
+                    if (rule.Methods != null && rule.Methods.IsMatch(key) && UsesKnownLiteral(m, rule)) bodyTranspiler = transpiler;
 
-                    if (preList.Count == 0 && give == null && give2 == null) continue;
+                    if (preList.Count == 0 && postfix == null && bodyTranspiler == null) continue;
                     try
                     {
                         // Patch takes a single prefix, so each further argument prefix is added by
                         // a separate Patch call on the same method.
                         harmony.Patch(m, prefix: preList.Count > 0 ? preList[0] : null,
-                            postfix: give, transpiler: give2);
+                            postfix: postfix, transpiler: bodyTranspiler);
                         for (int i = 1; i < preList.Count; i++)
                             harmony.Patch(m, preList[i], null, null);
                         // This counts patched methods, not individual patches.
