@@ -381,7 +381,7 @@ namespace ReppoModHU
             // The bound leaves room for the 4-byte token that follows the ldstr opcode.
             for (int i = 0; i + 4 < il.Length; i++)
             {
-                if (il[i] != 0x72) continue; // ldstr
+                if (il[i] != OpCodes.Ldstr.Value) continue;
                 int token = BitConverter.ToInt32(il, i + 1);
                 // The top byte 0x70 marks a user-string token. A 0x72 byte found inside another
                 // instruction's operand usually fails this check or ResolveString. If it slips
