@@ -144,14 +144,14 @@ namespace ReppoTTSHU
 
         // ---- language registration ---------------------------------------
 
-        public static FieldInfo StaticField(Type t)
+        public static FieldInfo LanguagesField(Type t)
         {
             return t.GetField("languages", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
         }
 
         public static void InjectPronunciation()
         {
-            var dict = StaticField(typeof(TTSPronunciation)).GetValue(null) as IDictionary;
+            var dict = LanguagesField(typeof(TTSPronunciation)).GetValue(null) as IDictionary;
             // An existing "hu" entry is left alone, so repeated calls do not rebuild or overwrite
             // it.
             if (dict == null || dict.Contains(Code)) return;

@@ -60,7 +60,7 @@ namespace ReppoTTSHU
             // also get Hungarian.
             HuLanguage.InjectPronunciation();
             HuLanguage.InjectFormatting(
-                HuLanguage.StaticField(fmt).GetValue(null) as System.Collections.IDictionary);
+                HuLanguage.LanguagesField(fmt).GetValue(null) as System.Collections.IDictionary);
         }
 
         private static MethodInfo Need(Type t, string name, Type[] args)
